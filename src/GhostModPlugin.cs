@@ -356,8 +356,9 @@ namespace GhostMod
                         source.volume     = 0.7f;
                         source.spatialBlend = 0f;
                         source.mute        = false; // não silenciar fantasma
-                        // The reverb filter is added once per voice source and then left on it;
-                        // the check stops a second filter being stacked on every call.
+                        // The reverb filter is added once per voice source and removed below when the
+                        // player lives again or the listener dies; the check stops a second filter being
+                        // stacked on every call.
                         if (source.GetComponent<AudioReverbFilter>() == null)
                         {
                             AudioReverbFilter reverb = source.gameObject.AddComponent<AudioReverbFilter>();
@@ -373,6 +374,11 @@ namespace GhostMod
                             hp.cutoffFrequency = 600f;
                         }
                     }
+                }
+                else if (p.currentVoiceChatAudioSource != null)
+                {
+                    AudioReverbFilter reverb = p.currentVoiceChatAudioSource.GetComponent<AudioReverbFilter>();
+                    if (reverb != null) UnityEngine.Object.Destroy(reverb);
                 }
 
                 // This block does not depend on p, so it repeats for every other player in the

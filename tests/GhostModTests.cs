@@ -133,6 +133,9 @@ public class GhostModTests : IDisposable
         Assert.Single(voices[1].GetComponentsInChildren<AudioReverbFilter>());
         Assert.Null(voices[1].GetComponent<AudioHighPassFilter>());
         Assert.Equal(600f, voices[2].GetComponent<AudioHighPassFilter>().cutoffFrequency);
+
+        Handle("revive", "voice");
+        Assert.Null(voices[1].GetComponent<AudioReverbFilter>());
     }
 
     [Fact]
